@@ -12,13 +12,11 @@ using SPACommon.Objects;
 using Microsoft.Win32;
 using SPAInternal;
 using IO = System.IO;
-using MSWord = Microsoft.Office.Interop.Word;
 
 using PPOint = Microsoft.Office.Interop.PowerPoint;
 using Shpae = Microsoft.Office.Interop.PowerPoint.Shape;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Microsoft.Office.Interop.PowerPoint;
-using Tables = Microsoft.Office.Interop.PowerPoint.Tables;
 using Microsoft.Office.Core;
 
 namespace Renderers
@@ -212,13 +210,13 @@ namespace Renderers
                         InternalReportType internalReportType = ReportTypeIds.ReportType[reportOutput.ReportTypeId];
 						switch (internalReportType)
 						{
-							case InternalReportType.BreakdownReport:
+							case InternalReportType.Matrix:
                                 retValue = this.ProcessMatrixReport(presentation, reportOutput, key);
 								break;
-							case InternalReportType.SimpleReport:
+							case InternalReportType.Simple:
                                 retValue = this.ProcessSimpleReport(presentation, reportOutput, key);
 								break;
-                            case InternalReportType.ComparisonReport:
+                            case InternalReportType.Comparison:
                                 retValue = this.ProcessComparisonReport(presentation, reportOutput);
                                 break;
 							default:

@@ -1,0 +1,7 @@
+namespace SPA.Pages
+{
+    public class MasterPage
+    {
+        public string PageID { get; set; }
+    }
+}
