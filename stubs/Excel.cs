@@ -320,17 +320,10 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
 
-        /// <summary>Fits the widths of entire columns, else the heights of the rows.</summary>
+        /// <summary>Fits the widths of the range's columns to their contents.</summary>
         public object AutoFit()
         {
-            if (top == 1 && bottom == XLHelper.MaxRowNumber)
-            {
-                worksheet.Sheet.Columns(left, right).AdjustToContents();
-            }
-            else
-            {
-                worksheet.Sheet.Rows(top, bottom).AdjustToContents();
-            }
+            worksheet.Sheet.Columns(left, right).AdjustToContents();
             return true;
         }
 
@@ -396,7 +389,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public object Bold
         {
-            get { return range.XL.Style.Font.Bold; }
             set { range.XL.Style.Font.Bold = Convert.ToBoolean(value); }
         }
     }

@@ -52,7 +52,7 @@ namespace Renderers.Tests
         {
             Assert.True(Render(TestData.Report(1), "Simple.xlsx"), driver.LastError);
 
-            Assert.Equal("3.0", Cell("Sheet1", 2, 2).Value2);
+            Assert.Equal("4.5", Cell("Sheet1", 2, 2).Value2);
             Assert.Equal("Missing Logic check", Cell("Sheet1", 3, 2).Value2);
             Assert.Equal("Criteria", Cell("Sheet1", 5, 1).Value2);
             string[] names = { "Missing Logic", "Negative Float", "Hard Constraints" };
@@ -62,7 +62,7 @@ namespace Renderers.Tests
                 Assert.Equal(names[i] + " check", Cell("Sheet1", 6 + i, 2).Value2);
             }
             Assert.Equal("2", Cell("Sheet1", 8, 3).Value2);
-            Assert.Equal("2.0", Cell("Sheet1", 8, 4).Value2);
+            Assert.Equal("3.0", Cell("Sheet1", 8, 4).Value2);
             Assert.Null(Cell("Sheet1", 9, 1).Value2);
         }
 
@@ -78,7 +78,7 @@ namespace Renderers.Tests
             Assert.Equal("Bravo.mpp", Cell("Sheet1", 3, 3).Value2);
             Assert.Equal("Hard Constraints", Cell("Sheet1", 6, 1).Value2);
             // With task sheets each score is shown as the text of its link.
-            Assert.Equal("2", Cell("Sheet1", 6, 2).Value2);
+            Assert.Equal("3", Cell("Sheet1", 6, 2).Value2);
             Assert.Equal("1.5", Cell("Sheet1", 6, 3).Value2);
             Assert.Null(Cell("Sheet1", 6, 4).Value2);
             // The first criteria's two task sheets: forbidden characters dropped, cut to 31

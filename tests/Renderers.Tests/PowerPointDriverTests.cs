@@ -70,9 +70,9 @@ namespace Renderers.Tests
             {
                 "Text: Missing Logic check",
                 "Criteria | Score",
-                "Missing Logic | 3.0",
-                "Negative Float | 3.0",
-                "Hard Constraints | 2.0"
+                "Missing Logic | 4.5",
+                "Negative Float | 4.5",
+                "Hard Constraints | 3.0"
             }, SavedTexts());
         }
 
@@ -85,9 +85,9 @@ namespace Renderers.Tests
             {
                 "Text: Scoring matrix",
                 " | Alpha.mpp | Bravo.mpp",
-                "Missing Logic | 3.0 | 1.5",
-                "Negative Float | 3.0 | 1.5",
-                "Hard Constraints | 2.0 | 1.5"
+                "Missing Logic | 4.5 | 1.5",
+                "Negative Float | 4.5 | 1.5",
+                "Hard Constraints | 3.0 | 1.5"
             }, SavedTexts());
         }
 

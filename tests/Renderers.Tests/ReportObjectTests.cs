@@ -28,7 +28,7 @@ namespace Renderers.Tests
             Assert.Equal(1, item.ColumnNumber);
             Assert.Equal(new[] { "2", "3", "4" }, item.Score[TestData.Alpha].MatchedIds);
             Assert.Equal("Task 4", item.Score[TestData.Alpha].MatchedTasks[2].Name);
-            Assert.Equal(3.0, item.FullScoresByProject[TestData.Alpha][0].Raw);
+            Assert.Equal(4.5, item.FullScoresByProject[TestData.Alpha][0].Raw);
         }
 
         [Fact]

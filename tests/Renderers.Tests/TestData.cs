@@ -38,13 +38,13 @@ namespace Renderers.Tests
             return settings;
         }
 
-        /// <summary>An item scored for Alpha, whose matched tasks are the ids given.</summary>
+        /// <summary>An item scored for Alpha: the ids given are its matched tasks, and 1.5 per id its raw score.</summary>
         public static ReportOutputItem Item(string name, int row, int column, int filterId, params string[] ids)
         {
             Score score = new Score
             {
                 CriteriaId = filterId,
-                Raw = ids.Length,
+                Raw = ids.Length * 1.5,
                 MatchedIds = ids.ToList(),
                 MatchedTasks = ids.Select(id => new TaskInformation { UniqueIdentifier = id, Name = "Task " + id }).ToList()
             };
