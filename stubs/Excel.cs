@@ -309,10 +309,6 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     XL.Value = text;
                 }
-                else if (value is bool flag)
-                {
-                    XL.Value = flag;
-                }
                 else
                 {
                     XL.Value = Convert.ToDouble(value);
