@@ -711,13 +711,16 @@ namespace Renderers
                                         }
                                     }
                                 }
-                                // refrange always points at the row being filled. After each item
-                                // the filled row is copied onto the next row, so every item row
-                                // keeps the header row's formatting and tags. The next pass then
-                                // overwrites the tags in the copy.
+                                // refrange always points at the row being filled. Before each item
+                                // is filled its row is copied onto the next row, so every item row
+                                // keeps the header row's formatting and tags and no link of the
+                                // item before it. The next pass then overwrites the tags in the copy.
                                 Microsoft.Office.Interop.Excel.Range refrange = headerrange;
                                 foreach (SPACommon.Objects.ReportOutputItem item in reportOutput.OutputItems)
                                 {
+                                    refrange.EntireRow.Copy(missing);
+                                    refrange.get_Offset(1, 0).PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteAll,
+                                            Microsoft.Office.Interop.Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
                                     int x = startingCell;
                                     foreach (string fieldName in headerItems)
                                     {
@@ -738,10 +741,7 @@ namespace Renderers
                                         }
                                         x++;
                                     }
-                                    refrange.EntireRow.Copy(missing);
                                     refrange = refrange.get_Offset(1, 0);
-                                    refrange.PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteAll,
-                                            Microsoft.Office.Interop.Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
                                 }
                                 // After the loop refrange is the last pasted copy, which still
                                 // holds the raw tags, so deleting it removes the leftover template

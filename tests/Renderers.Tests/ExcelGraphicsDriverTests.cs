@@ -50,7 +50,9 @@ namespace Renderers.Tests
         [Fact]
         public void SimpleFillsCriteriaCellsAndRepeatsTheHeaderRowPerItem()
         {
-            Assert.True(Render(TestData.Report(1), "Simple.xlsx"), driver.LastError);
+            ReportOutput report = TestData.Report(1);
+            report.OutputItems[1].Score[TestData.Alpha].Raw = 0;
+            Assert.True(Render(report, "Simple.xlsx", true), driver.LastError);
 
             Assert.Equal("4.5", Cell("Sheet1", 2, 2).Value2);
             Assert.Equal("Missing Logic check", Cell("Sheet1", 3, 2).Value2);
@@ -64,6 +66,10 @@ namespace Renderers.Tests
             Assert.Equal("2", Cell("Sheet1", 8, 3).Value2);
             Assert.Equal("3.0", Cell("Sheet1", 8, 4).Value2);
             Assert.Null(Cell("Sheet1", 9, 1).Value2);
+            // A scored row links to its own task sheet; the row whose score is 0 has no link.
+            Assert.Equal("'Missing Logic'!A1", Cell("Sheet1", 6, 1).Hyperlinks[1].SubAddress);
+            Assert.Equal(0, Cell("Sheet1", 7, 1).Hyperlinks.Count);
+            Assert.Equal("'Hard Constraints'!A1", Cell("Sheet1", 8, 1).Hyperlinks[1].SubAddress);
         }
 
         [Fact]
