@@ -18,10 +18,10 @@ namespace SPA.App_Code
         {
             get
             {
-                // This prune runs outside the lock, unlike the one in Add.
-                PruneList();
                 lock (_syncLock)
                 {
+                    // Pruned under the lock, as in Add, so a page added meanwhile is not lost.
+                    PruneList();
                     return GetInternal(pageID);
                 }
             }
@@ -43,16 +43,17 @@ namespace SPA.App_Code
 
         private bool ContainsInternal(MasterPage page)
         {
-            // Duplicates are detected by ordinal PageID equality, not by reference identity.
-            return _journalHistory.Exists(p => p != null &&
-                String.Equals(((MasterPage)p.Target).PageID, page.PageID, StringComparison.Ordinal));
+            // Duplicates are detected by ordinal PageID equality, not by reference identity. Target
+            // is read once: a page collected since the prune reads as null and is no duplicate.
+            return _journalHistory.Exists(p => p != null && p.Target is MasterPage target &&
+                String.Equals(target.PageID, page.PageID, StringComparison.Ordinal));
         }
 
         private MasterPage GetInternal(string pageID)
         {
             return _journalHistory
-                .Where(j => j != null && j.Target is MasterPage &&
-                    String.Equals(((MasterPage)j.Target).PageID, pageID, StringComparison.Ordinal))
+                .Where(j => j != null && j.Target is MasterPage target &&
+                    String.Equals(target.PageID, pageID, StringComparison.Ordinal))
                 .Select(j => (MasterPage)j.Target)
                 .SingleOrDefault();
         }
