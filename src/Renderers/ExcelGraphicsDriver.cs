@@ -251,9 +251,6 @@ namespace Renderers
 
         private bool ProcessReport(ReportOutput reportOutput, string key)
         {
-            // ToDictionary throws on two items that share a criteria name, and the exception is
-            // not caught because this line is outside the try block.
-            Dictionary<string, SPACommon.Objects.ReportOutputItem> outputCriteria = reportOutput.OutputItems.ToDictionary(p => p.Criteria.Name, p => p);
             bool error = false;
 
             if (OfficeUtils.IsExcelInstalled() == false)
@@ -266,6 +263,9 @@ namespace Renderers
 
             try
             {
+                // ToDictionary throws on two items that share a criteria name; the catch below
+                // reports it in lastError.
+                Dictionary<string, SPACommon.Objects.ReportOutputItem> outputCriteria = reportOutput.OutputItems.ToDictionary(p => p.Criteria.Name, p => p);
                 if (error == false && app != null)
                 {
                     if (File.Exists(fileName) == false)
@@ -580,15 +580,13 @@ namespace Renderers
                 foreach (String project in projectFiles)
                 {
                     List<Score> projectScores = item.FullScoresByProject[project];
-                    // The column moves right only for scores whose CriteriaId equals this item's
-                    // FilterId. With no matching score a project adds no column, and the values
-                    // after it shift left. With several matching scores one project fills more
-                    // than one column.
+                    // Each project takes one column and shows its first score whose CriteriaId
+                    // equals this item's FilterId; with no such score its cell stays empty.
+                    x++;
                     foreach (Score s in projectScores)
                     {
                         if (s.CriteriaId == item.Criteria.FilterId)
                         {
-                            x++;
                             range = ws.Cells[y, x] as Microsoft.Office.Interop.Excel.Range;
                             range.Value2 = s.Raw;
                             // The link text and the cell text both show the raw score. The task
@@ -598,6 +596,7 @@ namespace Renderers
                                 Microsoft.Office.Interop.Excel.Worksheet taskSheetWorkSheet = reportUtils.CreateExcelTaskWorksheet(app, s.MatchedTasks, item.Criteria.Name);
                                 range.Hyperlinks.Add(range, "", "'" + taskSheetWorkSheet.Name + "'!A1", s.Raw.ToString() + " tasks", s.Raw.ToString());
                             }
+                            break;
                         }
                     }
                 }
@@ -686,70 +685,75 @@ namespace Renderers
                                 Thread th = Thread.CurrentThread;
                                 CultureInfo c = th.CurrentCulture;
                                 // The culture is switched to en-US while the numbers are formatted
-                                // and the rows written. It is set back after the rows are done,
-                                // but an exception in between leaves the thread in en-US.
+                                // and the rows written. It is set back when the rows are done or
+                                // an exception ends them.
                                 th.CurrentCulture = new System.Globalization.CultureInfo("en-US");
 
-                                headerRow = cell.Row;
-                                Microsoft.Office.Interop.Excel.Range headerrange = ws.Cells[headerRow, 1] as Microsoft.Office.Interop.Excel.Range;
-                                headerrange = headerrange.EntireRow;
-                                // EntireRow covers every column in the sheet, so this loop reads
-                                // every cell of the header row, not just the used ones.
-                                foreach (Microsoft.Office.Interop.Excel.Range header in headerrange.Cells)
+                                try
                                 {
-                                    if (header.Value2 != null && String.IsNullOrEmpty(header.Value2.ToString()) == false)
+                                    headerRow = cell.Row;
+                                    Microsoft.Office.Interop.Excel.Range headerrange = ws.Cells[headerRow, 1] as Microsoft.Office.Interop.Excel.Range;
+                                    headerrange = headerrange.EntireRow;
+                                    // EntireRow covers every column in the sheet, so this loop reads
+                                    // every cell of the header row, not just the used ones.
+                                    foreach (Microsoft.Office.Interop.Excel.Range header in headerrange.Cells)
                                     {
-                                        String headertext = header.Value2.ToString();
-                                        if (headertext.StartsWith("{") && headertext.EndsWith("}"))
+                                        if (header.Value2 != null && String.IsNullOrEmpty(header.Value2.ToString()) == false)
                                         {
-                                            if (startingCell == -1)
+                                            String headertext = header.Value2.ToString();
+                                            if (headertext.StartsWith("{") && headertext.EndsWith("}"))
                                             {
-                                                startingCell = header.Column;
-                                            }
-                                            string fieldName = headertext.Trim(delimiters);
-                                            headerItems.Add(fieldName);
-                                        }
-                                    }
-                                }
-                                // refrange always points at the row being filled. Before each item
-                                // is filled its row is copied onto the next row, so every item row
-                                // keeps the header row's formatting and tags and no link of the
-                                // item before it. The next pass then overwrites the tags in the copy.
-                                Microsoft.Office.Interop.Excel.Range refrange = headerrange;
-                                foreach (SPACommon.Objects.ReportOutputItem item in reportOutput.OutputItems)
-                                {
-                                    refrange.EntireRow.Copy(missing);
-                                    refrange.get_Offset(1, 0).PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteAll,
-                                            Microsoft.Office.Interop.Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
-                                    int x = startingCell;
-                                    foreach (string fieldName in headerItems)
-                                    {
-                                        Microsoft.Office.Interop.Excel.Range range = refrange.Cells[1, x] as Microsoft.Office.Interop.Excel.Range;
-                                        string text1 = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, item, key);
-                                        range.Value2 = text1;
-                                        // The match is exact and case-sensitive, so only a header
-                                        // tag written as {Name} gets the task-sheet link; {name}
-                                        // gets text only.
-                                        if (createTaskSheet && fieldName == "Name")
-                                        {
-                                            Score s = item.Score[key];
-                                            if (s.Raw > 0 && createTaskSheet)
-                                            {
-                                                Microsoft.Office.Interop.Excel.Worksheet taskSheetWorkSheet = reportUtils.CreateExcelTaskWorksheet(app, s.MatchedTasks, item.Criteria.Name);
-                                                range.Hyperlinks.Add(range, "", "'" + taskSheetWorkSheet.Name + "'!A1", s.Raw.ToString() + " tasks", text1);
+                                                if (startingCell == -1)
+                                                {
+                                                    startingCell = header.Column;
+                                                }
+                                                string fieldName = headertext.Trim(delimiters);
+                                                headerItems.Add(fieldName);
                                             }
                                         }
-                                        x++;
                                     }
-                                    refrange = refrange.get_Offset(1, 0);
+                                    // refrange always points at the row being filled. Before each item
+                                    // is filled its row is copied onto the next row, so every item row
+                                    // keeps the header row's formatting and tags and no link of the
+                                    // item before it. The next pass then overwrites the tags in the copy.
+                                    Microsoft.Office.Interop.Excel.Range refrange = headerrange;
+                                    foreach (SPACommon.Objects.ReportOutputItem item in reportOutput.OutputItems)
+                                    {
+                                        refrange.EntireRow.Copy(missing);
+                                        refrange.get_Offset(1, 0).PasteSpecial(Microsoft.Office.Interop.Excel.XlPasteType.xlPasteAll,
+                                                Microsoft.Office.Interop.Excel.XlPasteSpecialOperation.xlPasteSpecialOperationNone, missing, missing);
+                                        int x = startingCell;
+                                        foreach (string fieldName in headerItems)
+                                        {
+                                            Microsoft.Office.Interop.Excel.Range range = refrange.Cells[1, x] as Microsoft.Office.Interop.Excel.Range;
+                                            string text1 = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, item, key);
+                                            range.Value2 = text1;
+                                            // The match is exact and case-sensitive, so only a header
+                                            // tag written as {Name} gets the task-sheet link; {name}
+                                            // gets text only.
+                                            if (createTaskSheet && fieldName == "Name")
+                                            {
+                                                Score s = item.Score[key];
+                                                if (s.Raw > 0 && createTaskSheet)
+                                                {
+                                                    Microsoft.Office.Interop.Excel.Worksheet taskSheetWorkSheet = reportUtils.CreateExcelTaskWorksheet(app, s.MatchedTasks, item.Criteria.Name);
+                                                    range.Hyperlinks.Add(range, "", "'" + taskSheetWorkSheet.Name + "'!A1", s.Raw.ToString() + " tasks", text1);
+                                                }
+                                            }
+                                            x++;
+                                        }
+                                        refrange = refrange.get_Offset(1, 0);
+                                    }
+                                    // After the loop refrange is the last pasted copy, which still
+                                    // holds the raw tags, so deleting it removes the leftover template
+                                    // row. With no items the header row itself is deleted.
+                                    refrange.Delete(missing);
                                 }
-                                // After the loop refrange is the last pasted copy, which still
-                                // holds the raw tags, so deleting it removes the leftover template
-                                // row. With no items the header row itself is deleted.
-                                refrange.Delete(missing);
-
-                                // restore current locale
-                                th.CurrentCulture = c;
+                                finally
+                                {
+                                    // restore current locale
+                                    th.CurrentCulture = c;
+                                }
                             }
                         }
                     }

@@ -31,13 +31,15 @@ namespace Renderers
 
         private void buttonBrowse_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog folderBrowseDlg = new FolderBrowserDialog();
-            // Browsing starts from the stored directory, not from text typed in the box.
-            folderBrowseDlg.SelectedPath = this.OutputDirectory;
-
-            if (folderBrowseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowseDlg = new FolderBrowserDialog())
             {
-                this.textBoxOutputDirectory.Text = folderBrowseDlg.SelectedPath;
+                // Browsing starts from the stored directory, not from text typed in the box.
+                folderBrowseDlg.SelectedPath = this.OutputDirectory;
+
+                if (folderBrowseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    this.textBoxOutputDirectory.Text = folderBrowseDlg.SelectedPath;
+                }
             }
         }
 

@@ -39,10 +39,11 @@ namespace Renderers
 
         /// <summary>
         /// Writes one report per project key. Each pass overwrites outputFile, so the path returned
-        /// is the last file written, or an empty string if none was written.
+        /// is the last file written by this call, or an empty string if none was written.
         /// </summary>
         public string GenerateHTMLFile(ReportOutput reportOutput, string templateFile, string outputDirectory, List<string> accompanyingFiles)
         {
+            outputFile = "";
             try
             {
                 this.reportOutput = reportOutput;
@@ -70,16 +71,18 @@ namespace Renderers
                     browser.Navigate(new Uri(templateFile));
 
                     // Pumps messages for up to ten one-second steps so that LoadCompleted can run
-                    // on this thread. The loop exits once outputFile is set, which stays true from
-                    // the first key onward.
+                    // on this thread. The loop exits once this key's htmlParseDone is set.
                     for (int i = 0; i < 10; i++)
                     {
                         System.Windows.Forms.Application.DoEvents();
                         System.Threading.Thread.Sleep(1000);
 
-                        if (!String.IsNullOrEmpty(outputFile))
+                        if (htmlParseDone.WaitOne(0))
                             break;
                     }
+
+                    stackPanelBrowser.Children.Remove(browser);
+                    browser.Dispose();
                 }
             }
             catch (Exception e)
@@ -102,7 +105,7 @@ namespace Renderers
         {
             HTMLDocument doc = browser.Document as HTMLDocument;
 
-            // An unknown report type leaves outputFile unset, so the caller's wait runs its full
+            // An unknown report type does not set htmlParseDone, so the caller's wait runs its full
             // ten seconds.
             if (!ReportTypeIds.ReportType.ContainsKey(reportOutput.ReportTypeId))
             {
@@ -110,19 +113,27 @@ namespace Renderers
                 return;
             }
 
+            bool success = false;
             switch (ReportTypeIds.ReportType[reportOutput.ReportTypeId])
             {
                 case InternalReportType.Simple:
-                    GenerateSimpleReport(doc);
+                    success = GenerateSimpleReport(doc);
                     break;
 
                 case InternalReportType.Matrix:
-                    GenerateMatrixReport(doc);
+                    success = GenerateMatrixReport(doc);
                     break;
 
                 case InternalReportType.Comparison:
-                    GenerateComparisonReport(doc);
+                    success = GenerateComparisonReport(doc);
                     break;
+            }
+
+            // A fill that failed has set LastError; its partly filled page is not saved.
+            if (!success)
+            {
+                htmlParseDone.Set();
+                return;
             }
 
             // Only the documentElement's innerHTML is saved, so the outer html tag itself is not
@@ -266,8 +277,8 @@ namespace Renderers
 
         /// <summary>
         /// Replaces {scoringmatrix} with a table of projects against criteria. Each cell is the Raw
-        /// score, formatted to one decimal, of every score whose CriteriaId equals the criterion's
-        /// FilterId.
+        /// score, formatted to one decimal, of the project's first score whose CriteriaId equals the
+        /// criterion's FilterId, or empty when the project has none.
         /// </summary>
         bool GenerateComparisonReport(HTMLDocument doc)
         {
@@ -345,18 +356,17 @@ namespace Renderers
                                             foreach (string projectId in columnIds)
                                             {
                                                 List<Score> scores = rowOutputItem.FullScoresByProject[projectId];
-                                                // Each matching score adds one cell, so a project
-                                                // with zero or several matches shifts the cells that
-                                                // follow it.
+                                                // Each project gets one cell, so the cells stay under
+                                                // their project headers.
+                                                IHTMLDOMNode matrixColumn = doc.createElement("td") as IHTMLDOMNode;
+                                                matrixRow.appendChild(matrixColumn);
+                                                HTMLTableCell matrixColumnCell = matrixColumn as HTMLTableCell;
                                                 foreach (Score score in scores)
                                                 {
                                                     if (score.CriteriaId == rowOutputItem.Criteria.FilterId)
                                                     {
-                                                        IHTMLDOMNode matrixColumn = doc.createElement("td") as IHTMLDOMNode;
-                                                        matrixRow.appendChild(matrixColumn);
-                                                        HTMLTableCell matrixColumnCell = matrixColumn as HTMLTableCell;
-
                                                         matrixColumnCell.innerHTML = score.Raw.ToString("f1");
+                                                        break;
                                                     }
                                                 }
 
@@ -399,12 +409,11 @@ namespace Renderers
             bool foundLoopRow = false;
             bool success = true;
 
-            // ToDictionary throws on duplicate criterion names, and it does so before the try
-            // block, so the error escapes to the caller.
-            var reportItemDictionary = reportOutput.OutputItems.ToDictionary(p => p.Criteria.Name, p => p);
-
             try
             {
+                // ToDictionary throws on duplicate criterion names; the catch below reports it.
+                var reportItemDictionary = reportOutput.OutputItems.ToDictionary(p => p.Criteria.Name, p => p);
+
                 foreach (IHTMLElement tr in rows)
                 {
                     if (tr is HTMLTableRowClass)
@@ -528,8 +537,7 @@ namespace Renderers
             catch (Exception e)
             {
                 LastError = e.Message;
-                // Setting htmlParseDone here has no effect on flow, because nothing ever waits on
-                // it.
+                // Ends the caller's wait for this key.
                 htmlParseDone.Set();
                 success = false;
             }

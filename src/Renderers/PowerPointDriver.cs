@@ -205,6 +205,8 @@ namespace Renderers
                         if (!ReportTypeIds.ReportType.ContainsKey(reportOutput.ReportTypeId))
                         {
                             this.lastError = "Unsupported report type of ID: " + reportOutput.ReportTypeId;
+                            presentation.Close();
+                            app.Quit();
                             return false;
                         }
                         InternalReportType internalReportType = ReportTypeIds.ReportType[reportOutput.ReportTypeId];
@@ -221,12 +223,20 @@ namespace Renderers
                                 break;
 							default:
 								this.lastError = "Report type " + reportOutput.ReportTypeId + " is not supported by this output driver.";
+								presentation.Close();
+								app.Quit();
 								return false;
 						}
-						presentation.SaveAs(outputFileName, PpSaveAsFileType.ppSaveAsPresentation, MsoTriState.msoTrue);
-						presentation.Close();
-						app.Quit();
-						this.app = null;
+						try
+						{
+							presentation.SaveAs(outputFileName, PpSaveAsFileType.ppSaveAsPresentation, MsoTriState.msoTrue);
+						}
+						finally
+						{
+							presentation.Close();
+							app.Quit();
+							this.app = null;
+						}
 						if (!retValue)
 						{
 							return false;
@@ -379,9 +389,11 @@ namespace Renderers
                                                                 if (scoreForProject.CriteriaId == rowOutputItem.Criteria.FilterId)
                                                                 {
                                                                     pptRow.Cells[cellNo].Shape.TextFrame.TextRange.Text = scoreForProject.Raw.ToString("f1");
-                                                                    cellNo++;
+                                                                    break;
                                                                 }
                                                             }
+                                                            // One cell per project, whether it has a score for this criteria or not.
+                                                            cellNo++;
                                                         }
 
                                                     }

@@ -61,12 +61,14 @@ namespace Renderers
 
         private void buttonBrowse_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FolderBrowserDialog folderBrowseDlg = new FolderBrowserDialog();
-            folderBrowseDlg.SelectedPath = this.OutputDirectory;
-
-            if (folderBrowseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FolderBrowserDialog folderBrowseDlg = new FolderBrowserDialog())
             {
-                this.textBoxOutputDirectory.Text = folderBrowseDlg.SelectedPath;
+                folderBrowseDlg.SelectedPath = this.OutputDirectory;
+
+                if (folderBrowseDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    this.textBoxOutputDirectory.Text = folderBrowseDlg.SelectedPath;
+                }
             }
         }
 

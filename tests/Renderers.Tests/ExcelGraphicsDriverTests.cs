@@ -77,6 +77,8 @@ namespace Renderers.Tests
         {
             ReportOutput report = TestData.ComparisonReport();
             report.OutputItems[0].Criteria.Name = "Late [critical]: open/closed? *all* \\ tasks";
+            // Alpha has no score for Negative Float: its cell stays empty, Bravo's stays under Bravo.
+            report.OutputItems[1].FullScoresByProject[TestData.Alpha].Clear();
 
             Assert.True(Render(report, "Matrix.xlsx", true), driver.LastError);
 
@@ -87,6 +89,8 @@ namespace Renderers.Tests
             Assert.Equal("3", Cell("Sheet1", 6, 2).Value2);
             Assert.Equal("1.5", Cell("Sheet1", 6, 3).Value2);
             Assert.Null(Cell("Sheet1", 6, 4).Value2);
+            Assert.Null(Cell("Sheet1", 5, 2).Value2);
+            Assert.Equal("1.5", Cell("Sheet1", 5, 3).Value2);
             // The first criteria's two task sheets: forbidden characters dropped, cut to 31
             // characters, and the second one numbered.
             Assert.Equal("'Late critical openclosed all  t'!A1", Cell("Sheet1", 4, 2).Hyperlinks[1].SubAddress);
@@ -126,12 +130,17 @@ namespace Renderers.Tests
         [InlineData(2, "Simple.xlsx", "For a matrix report the starting x and y axis must be defined.")]
         [InlineData(3, "Simple.xlsx", "For a comparison report the starting x and y axis must be defined.")]
         [InlineData(3, "Matrix.xlsx", "No report items to generate")]
+        [InlineData(1, "Simple.xlsx", "An item with the same key has already been added.")]
         public void ErrorsAreReportedInLastError(int reportTypeId, string template, string error)
         {
             ReportOutput report = TestData.Report(reportTypeId);
             if (error == "No report items to generate")
             {
                 report.OutputItems.Clear();
+            }
+            if (reportTypeId == 1)
+            {
+                report.OutputItems.Add(report.OutputItems[0]);
             }
 
             Assert.False(Render(report, template));

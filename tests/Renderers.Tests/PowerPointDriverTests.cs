@@ -79,14 +79,16 @@ namespace Renderers.Tests
         [Fact]
         public void ComparisonAddsAColumnPerProjectAndEachRawScore()
         {
-            Assert.True(Render(TestData.ComparisonReport(), "Matrix.pptx"), driver.LastError);
+            ReportOutput report = TestData.ComparisonReport();
+            report.OutputItems[1].FullScoresByProject[TestData.Alpha].Clear();
+            Assert.True(Render(report, "Matrix.pptx"), driver.LastError);
 
             Assert.Equal(new[]
             {
                 "Text: Scoring matrix",
                 " | Alpha.mpp | Bravo.mpp",
                 "Missing Logic | 4.5 | 1.5",
-                "Negative Float | 4.5 | 1.5",
+                "Negative Float |  | 1.5",
                 "Hard Constraints | 3.0 | 1.5"
             }, SavedTexts());
         }
