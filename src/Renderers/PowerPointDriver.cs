@@ -14,7 +14,6 @@ using SPAInternal;
 using IO = System.IO;
 
 using PPOint = Microsoft.Office.Interop.PowerPoint;
-using Shpae = Microsoft.Office.Interop.PowerPoint.Shape;
 using Application = Microsoft.Office.Interop.PowerPoint.Application;
 using Microsoft.Office.Interop.PowerPoint;
 using Microsoft.Office.Core;
@@ -27,8 +26,8 @@ namespace Renderers
 		private string fileName = "";
 		private string outputDirectory = "";
 		private object missing = System.Type.Missing;
-		private object otrue = (object)true;
-		private object ofalse = (object)false;
+		private object otrue = true;
+		private object ofalse = false;
 		private Dictionary<Microsoft.Office.Interop.PowerPoint.Table, Microsoft.Office.Interop.PowerPoint.Table> processedTables = new Dictionary<Microsoft.Office.Interop.PowerPoint.Table, Microsoft.Office.Interop.PowerPoint.Table>();
 		private string outputFileName = "";
 		private string lastError = "";
@@ -180,10 +179,10 @@ namespace Renderers
 		#region ProcessReport
 		private bool ProcessReport(ReportOutput reportOutput, string key)
 		{
-			bool bReturn = false;
+			bool error = false;
 			//Determine how to get access to the document
 			app = OfficeUtils.GetPowerPointInstance();
-			if (!bReturn)
+			if (!error)
 			{
 				if (app != null)
 				{
@@ -245,12 +244,12 @@ namespace Renderers
 				}
 				else
 				{
-					bReturn = true;
+					error = true;
 					this.lastError = "Unable to connect to PowerPoint instance";
 				}
 			}
 
-			return !bReturn;
+			return !error;
 		}
 		#endregion ProcessReport
 		#region MatrixReport
@@ -278,10 +277,9 @@ namespace Renderers
                                         {
                                             if (cell.Shape.TextFrame.TextRange.Text.StartsWith("{") && cell.Shape.TextFrame.TextRange.Text.EndsWith("}"))
                                             {
-                                                TextRange tr = cell.Shape.TextFrame.TextRange;
-                                                string sTmp = tr.Text.Trim(curlyBraceTrim);
-                                                sTmp = sTmp.ToLower();
-                                                if (sTmp == "scoringmatrix")
+                                                string tagName = textRange.Text.Trim(curlyBraceTrim);
+                                                tagName = tagName.ToLower();
+                                                if (tagName == "scoringmatrix")
                                                 {
                                                     Table table = shape.Table;
                                                     //do the whole ball of wax HERE!!
@@ -305,9 +303,9 @@ namespace Renderers
                                                         foreach (ReportOutputItem columnOutputItem in columnOutputItems)
                                                         {
                                                             cellNo++;
-                                                            List<string> unMatched = rowOutputItem.Score[key].MatchedIds;
-                                                            List<string> in_Both = unMatched.Where(v => columnOutputItem.Score[key].MatchedIds.Contains(v)).ToList();
-                                                            pptRow.Cells[cellNo].Shape.TextFrame.TextRange.Text = in_Both.Count.ToString();
+                                                            List<string> rowMatchedIds = rowOutputItem.Score[key].MatchedIds;
+                                                            List<string> matchedInBoth = rowMatchedIds.Where(v => columnOutputItem.Score[key].MatchedIds.Contains(v)).ToList();
+                                                            pptRow.Cells[cellNo].Shape.TextFrame.TextRange.Text = matchedInBoth.Count.ToString();
                                                         }
                                                     }
                                                 }
@@ -353,19 +351,18 @@ namespace Renderers
                                         {
                                             if (cell.Shape.TextFrame.TextRange.Text.StartsWith("{") && cell.Shape.TextFrame.TextRange.Text.EndsWith("}"))
                                             {
-                                                TextRange tr = cell.Shape.TextFrame.TextRange;
-                                                string sTmp = tr.Text.Trim(curlyBraceTrim);
-                                                sTmp = sTmp.ToLower();
-                                                if (sTmp == "scoringmatrix")
+                                                string tagName = textRange.Text.Trim(curlyBraceTrim);
+                                                tagName = tagName.ToLower();
+                                                if (tagName == "scoringmatrix")
                                                 {
                                                     Table table = shape.Table;
                                                     //do the whole ball of wax HERE!!
                                                     cell.Shape.TextFrame.TextRange.Text = "";
 
                                                     List<string> projectNames = new List<string>();
-                                                    foreach (string sTmp2 in reportOutput.OutputItems[0].FullScoresByProject.Keys)
+                                                    foreach (string projectName in reportOutput.OutputItems[0].FullScoresByProject.Keys)
                                                     {
-                                                        projectNames.Add(sTmp2);
+                                                        projectNames.Add(projectName);
                                                     }
 
                                                     foreach (string projectName in projectNames)
@@ -485,12 +482,12 @@ namespace Renderers
                             int firstColonIndex = textRangeText.IndexOf(":");
                             if (firstColonIndex > -1)
                             {
-                                string key2 = textRangeText.Substring(0, firstColonIndex).Trim(curlyBraceTrim);
-                                string xpathKey = textRangeText.Substring(firstColonIndex + 1, textRangeText.Length - (firstColonIndex + 1)).Trim(curlyBraceTrim);
-                                if (outputCriteria.ContainsKey(key2))
+                                string criteriaName = textRangeText.Substring(0, firstColonIndex).Trim(curlyBraceTrim);
+                                string fieldName = textRangeText.Substring(firstColonIndex + 1, textRangeText.Length - (firstColonIndex + 1)).Trim(curlyBraceTrim);
+                                if (outputCriteria.ContainsKey(criteriaName))
                                 {
-                                    ReportOutputItem outputItem = outputCriteria[key2];
-                                    textRange.Text = RendererCommon.GetFieldText(xpathKey, internalReportType, outputItem, key);
+                                    ReportOutputItem outputItem = outputCriteria[criteriaName];
+                                    textRange.Text = RendererCommon.GetFieldText(fieldName, internalReportType, outputItem, key);
                                     return;
                                 }
                             }
@@ -579,12 +576,12 @@ namespace Renderers
                                     {
                                         tableRow = shape.Table.Rows.Add(-1);
                                     }
-                                    int cellCount = 1;
-                                    foreach (string cellValue in tagColumns)
+                                    int cellNo = 1;
+                                    foreach (string tagColumn in tagColumns)
                                     {
-                                        Cell tableCell = tableRow.Cells[cellCount];
-                                        tableCell.Shape.TextFrame.TextRange.Text = RendererCommon.GetFieldText(cellValue, internalReportType, rowOutputItem, key);
-                                        cellCount++;
+                                        Cell tableCell = tableRow.Cells[cellNo];
+                                        tableCell.Shape.TextFrame.TextRange.Text = RendererCommon.GetFieldText(tagColumn, internalReportType, rowOutputItem, key);
+                                        cellNo++;
                                     }
                                 }
                                 #endregion Replace Cells and Add Rows
@@ -637,15 +634,14 @@ namespace Renderers
     {
         public static ReportOutput DeserializeReportObject(object xmlOutput)
         {
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter Bformatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-            return Bformatter.Deserialize((MemoryStream)xmlOutput) as ReportOutput;
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            return formatter.Deserialize((MemoryStream)xmlOutput) as ReportOutput;
         }
 
        public static byte[] StringToUTF8ByteArray(string pXmlString)
         {
             UTF8Encoding encoding = new UTF8Encoding();
-            Byte[] byteArray = encoding.GetBytes(pXmlString);
-            return byteArray;
+            return encoding.GetBytes(pXmlString);
         }
    }
 	#endregion homegrown functions
