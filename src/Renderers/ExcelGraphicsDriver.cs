@@ -495,8 +495,6 @@ namespace Renderers
         /// <returns></returns>
         private bool ProcessComparisonReport(Microsoft.Office.Interop.Excel._Application app, ReportOutput reportOutput)
         {
-            bool error = false;
-
             Microsoft.Office.Interop.Excel.Worksheet ws = app.ActiveWorkbook.Worksheets[sheetName] as Microsoft.Office.Interop.Excel.Worksheet;
             char[] delimiters = new char[] { '{', '}' };
 
@@ -726,8 +724,8 @@ namespace Renderers
                                         foreach (string fieldName in headerItems)
                                         {
                                             Microsoft.Office.Interop.Excel.Range range = refrange.Cells[1, x] as Microsoft.Office.Interop.Excel.Range;
-                                            string text1 = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, item, key);
-                                            range.Value2 = text1;
+                                            string fieldText = RendererCommon.GetFieldText(fieldName, InternalReportType.Simple, item, key);
+                                            range.Value2 = fieldText;
                                             // The match is exact and case-sensitive, so only a header
                                             // tag written as {Name} gets the task-sheet link; {name}
                                             // gets text only.
@@ -737,7 +735,7 @@ namespace Renderers
                                                 if (s.Raw > 0 && createTaskSheet)
                                                 {
                                                     Microsoft.Office.Interop.Excel.Worksheet taskSheetWorkSheet = reportUtils.CreateExcelTaskWorksheet(app, s.MatchedTasks, item.Criteria.Name);
-                                                    range.Hyperlinks.Add(range, "", "'" + taskSheetWorkSheet.Name + "'!A1", s.Raw.ToString() + " tasks", text1);
+                                                    range.Hyperlinks.Add(range, "", "'" + taskSheetWorkSheet.Name + "'!A1", s.Raw.ToString() + " tasks", fieldText);
                                                 }
                                             }
                                             x++;
@@ -816,7 +814,7 @@ namespace Renderers
 
                 if (openWorkbook == false)
                 {
-                    // The third argument opens the workbook with updating of links off.
+                    // The third argument opens the workbook read-only.
                     app.Workbooks.Open(fileName, missing, otrue);
                 }
                 app.Visible = true;
