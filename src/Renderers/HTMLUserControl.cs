@@ -438,7 +438,6 @@ namespace Renderers
                                 {
                                     string criteriaName = td.innerText.Substring(0, index).Trim(charsToTrim);
                                     string criteriaField = td.innerText.Substring(index + 1, td.innerText.Length - index - 1).Trim(charsToTrim);
-                                    string rawEquation = td.innerText.Trim(charsToTrim).ToLower();
 
                                     // An unknown criterion name throws KeyNotFoundException, which
                                     // ends the whole fill through the catch below.
@@ -478,8 +477,8 @@ namespace Renderers
                                         {
                                             if (innerTd is HTMLTableCellClass)
                                             {
-                                                HTMLTableCell innerDiv = innerTd as HTMLTableCell;
-                                                fields.Add(innerDiv.innerText.Trim(charsToTrim).ToLower());
+                                                HTMLTableCell innerCell = innerTd as HTMLTableCell;
+                                                fields.Add(innerCell.innerText.Trim(charsToTrim).ToLower());
                                             }
                                         }
 
@@ -521,8 +520,8 @@ namespace Renderers
                                             {
                                                 if (innerTd is HTMLTableCellClass)
                                                 {
-                                                    HTMLTableCell innerDivClass = innerTd as HTMLTableCell;
-                                                    innerDivClass.innerText = RendererCommon.GetFieldText(fields[counter], InternalReportType.Simple, item, key);
+                                                    HTMLTableCell innerCell = innerTd as HTMLTableCell;
+                                                    innerCell.innerText = RendererCommon.GetFieldText(fields[counter], InternalReportType.Simple, item, key);
                                                     ++counter;
                                                 }
                                             }
